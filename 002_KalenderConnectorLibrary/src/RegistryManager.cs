@@ -1,0 +1,80 @@
+namespace KalenderConnectorLibrary
+{
+    using System.Security.Cryptography;
+    using Microsoft.Win32;
+
+    public class RegistryManager
+    {
+        public static readonly string DefaultRegPath = @"SOFTWARE\KalenderConnector";
+
+        /// <summary>
+        /// Ensures the key and a default "Settings" value exist in HKLM, which needs write access
+        /// to LocalMachine.
+        /// </summary>
+        public RegistryManager()
+        {
+            if(!RegistryManager.KeyExists(DefaultRegPath))
+            {
+                Registry.LocalMachine.CreateSubKey(DefaultRegPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+
+            }
+
+            if (!RegistryManager.SubKeyExists(DefaultRegPath, "Settings"))
+            {
+                Konfiguration konfiguration = new Konfiguration();
+                RegistryManager.WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+
+            }
+        }
+
+        public static Konfiguration GetKonfiguration()
+        {
+            // "Settings" is a value under the key, not a subkey; if it is missing the defaults are
+            // written and returned.
+            if (!RegistryManager.SubKeyExists(DefaultRegPath, "Settings"))
+            {
+                Konfiguration konfiguration = new Konfiguration();
+                RegistryManager.WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+                return konfiguration;
+            }
+            else
+            {
+                string xml = RegistryManager.GetSubkeyValue(DefaultRegPath, "Settings").ToString();
+                Konfiguration konfiguration = Konfiguration.Deserialize(xml);
+                return konfiguration;
+            }
+        }
+
+        public static void SaveKonfiguration(Konfiguration konfiguration)
+        {
+
+            WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+        }
+        /// <summary>
+        /// Checks for a named value under the key; the opened key handle is not disposed here.
+        /// </summary>
+        private static bool SubKeyExists(string key, string subkey)
+        {
+            RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key);
+            return (regSubKey != null && regSubKey.GetValue(subkey) != null);
+        }
+
+        private static bool KeyExists(string key)
+        {
+            RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key);
+            return (regSubKey != null );
+        }
+        private static void WriteSubkeyValue(string key, string subkey, object value)
+        {
+            RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            regSubKey.SetValue(subkey, value);
+        }
+        private static object GetSubkeyValue(string key, string subkey)
+        {
+            // Opens with CreateSubKey for write access, so reading also creates the key if
+            // missing.
+            RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
+            return regSubKey.GetValue(subkey);
+        }
+    }
+}

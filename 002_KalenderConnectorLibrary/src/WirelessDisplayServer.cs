@@ -1,0 +1,93 @@
+namespace KalenderConnectorLibrary
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Net;
+    using System.Text;
+    using System.Xml;
+
+    public class WirelessDisplayServer
+    {
+        public string Addresse { get; set; }
+        public int Port { get; set; }
+
+        public WirelessDisplayServer(string addresse, int port)
+        {
+            Addresse = addresse;
+            Port = port;
+        }
+
+        /// <summary>
+        /// Returns null on any non-OK status; labelId is not used since the label is named inside
+        /// the XML.
+        /// </summary>
+        public string Post(string labelId, string xml)
+        {
+            HttpWebResponse response = Request("POST", @"/service/task", null, xml);
+            if (response.StatusCode == HttpStatusCode.OK)
+            {
+                StreamReader reader = new StreamReader(response.GetResponseStream());
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(reader.ReadToEnd());
+                // XmlDocument.Name is always "#document", so this compares against the document
+                // node rather than the root element.
+                if (xmlDoc.Name == "Transaction")
+                {
+                    return xmlDoc["id"].ToString();
+                }
+                else
+                {
+                    return null;
+                }
+            }
+            else
+            {
+                return null;
+            }
+        }
+
+        public HttpWebResponse Request(string type, string method, List<KeyValuePair<string, string>> urlParams = null, string content = null)
+        {
+            // Method is appended as given and must start with "/"; parameters are appended
+            // unencoded.
+            string request = $"http://{Addresse}:{Port}" + method;
+
+            if (urlParams != null)
+            {
+                foreach (KeyValuePair<string, string> kv in urlParams)
+                {
+                    if (request.Contains("?"))
+                    {
+                        request = request + "&" + kv.Key + "=" + kv.Value;
+                    }
+                    else
+                    {
+                        request = request + "?" + kv.Key + "=" + kv.Value;
+                    }
+                }
+            }
+
+            
+            HttpWebRequest httpRequest = (HttpWebRequest)WebRequest.Create(request);
+
+            httpRequest.Method = type;
+            httpRequest.ContentType = @"application/xml";
+            // Blank content sends no body, so a POST without content goes out with no request
+            // stream written.
+            if (!string.IsNullOrWhiteSpace(content))
+            {
+                Byte[] data = Encoding.UTF8.GetBytes(content);
+                httpRequest.ContentType = @"application/xml";
+                httpRequest.ContentLength = data.Length;
+                Stream newStream = httpRequest.GetRequestStream();
+                newStream.Write(data, 0, data.Length);
+                newStream.Close();
+            }
+            // GetResponse throws WebException for error status codes, so callers seldom see a
+            // non-OK response; the caller must dispose it.
+            HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse();
+            return response;
+        }
+    }
+}
