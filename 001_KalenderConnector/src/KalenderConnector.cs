@@ -157,9 +157,9 @@ namespace KalenderConnector
 
             // rowCount is the raw grid RowCount and is compared against the licensed number of
             // displays before any other field is checked.
-            if (Program._manager.GetFeatureCount(FeatureKeys.Display) < rowCount)
+            if (Program._manager.GetFeatureCount(Features.Display) < rowCount)
             {
-                MessageBox.Show($"Sie haben versucht {rowCount} Displays zu registrieren, sind aber nur für {Program._manager.GetFeatureCount(FeatureKeys.Display)} lizenziert!"
+                MessageBox.Show($"Sie haben versucht {rowCount} Displays zu registrieren, sind aber nur für {Program._manager.GetFeatureCount(Features.Display)} lizenziert!"
                 + $" Bitte kontaktieren Sie den Vertrieb für kostenlose Display Lizenzen per Telefon unter 01234-567890-00",
                                 "Fehler in den Einstellungen", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -309,7 +309,7 @@ namespace KalenderConnector
         {
             if (null == Program._manager.Lizenz)
             {
-                Aktivieren aktivieren = new Aktivieren(Program._manager, FeatureKeys.General) { Icon = Icon };
+                Aktivieren aktivieren = new Aktivieren(Program._manager, Features.General) { Icon = Icon };
                 DialogResult result = DialogResult.Cancel;
                 do
                 {
@@ -331,7 +331,7 @@ namespace KalenderConnector
         {
             if (null == Program._manager.Lizenz)
             {
-                Register register = new Register(Program._manager, FeatureKeys.General, RegisterType.Nutzer) { Icon = Icon };
+                Register register = new Register(Program._manager, Features.General, RegisterType.Nutzer) { Icon = Icon };
                 DialogResult result = DialogResult.Cancel;
                 do
                 {
@@ -558,7 +558,7 @@ namespace KalenderConnector
 
         private void tsMenuItemLoadLicense_Click(object sender, EventArgs e)
         {
-            Aktivieren activate = new Aktivieren(Program._manager, FeatureKeys.General) { Icon = this.Icon };
+            Aktivieren activate = new Aktivieren(Program._manager, Features.General) { Icon = this.Icon };
             activate.ShowDialog();
             this.PrüfeLizenzFeatures();
         }
@@ -590,7 +590,7 @@ namespace KalenderConnector
         /// </summary>
         private void UpdateDisplayCount()
         {
-            var canAdd = dgvZuordnung.RowCount < Program._manager.GetFeatureCount(FeatureKeys.Display);
+            var canAdd = dgvZuordnung.RowCount < Program._manager.GetFeatureCount(Features.Display);
             // Adding rows stays allowed while the grid holds fewer rows than the licence permits,
             // and always in demo mode. Example: 2 rows with 3 licensed allows one more; 3 of 3
             // blocks new rows.
@@ -599,7 +599,7 @@ namespace KalenderConnector
             lblDisplayCount.Visible = !Program._manager.IstDemo();
             // The text shows rows in use over the licensed count, for example "2/5". A count of
             // int.MaxValue or more is shown as "Unbegrenzt". In demo mode the label is hidden.
-            lblDisplayCount.Text = $"{dgvZuordnung.Rows.Count}/{(Program._manager.GetFeatureCount(FeatureKeys.Display) >= int.MaxValue ? "Unbegrenzt" : Program._manager.GetFeatureCount(FeatureKeys.Display).ToString())}";
+            lblDisplayCount.Text = $"{dgvZuordnung.Rows.Count}/{(Program._manager.GetFeatureCount(Features.Display) >= int.MaxValue ? "Unbegrenzt" : Program._manager.GetFeatureCount(Features.Display).ToString())}";
         }
 
         /// <summary>

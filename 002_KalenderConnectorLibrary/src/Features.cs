@@ -2,6 +2,7 @@ namespace KalenderConnectorLibrary
 {
     public enum Features
     {
+        General = 0,
         /// <summary>
         /// The numeric value is kept explicitly, so changing it alters any stored or compared
         /// feature id.

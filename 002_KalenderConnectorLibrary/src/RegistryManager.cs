@@ -66,8 +66,12 @@ namespace KalenderConnectorLibrary
         }
         private static void WriteSubkeyValue(string key, string subkey, object value)
         {
-            RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            regSubKey.SetValue(subkey, value);
+            // Closing the key writes the value out at once, so a service started right after
+            // saving reads the new settings.
+            using (RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree))
+            {
+                regSubKey.SetValue(subkey, value);
+            }
         }
         private static object GetSubkeyValue(string key, string subkey)
         {

@@ -24,26 +24,29 @@ namespace KalenderConnectorLibrary
         /// </summary>
         public string Post(string labelId, string xml)
         {
-            HttpWebResponse response = Request("POST", @"/service/task", null, xml);
-            if (response.StatusCode == HttpStatusCode.OK)
+            // The response is disposed so that its connection is handed back; otherwise the
+            // connection limit per server stalls every post after the second.
+            using (HttpWebResponse response = Request("POST", @"/service/task", null, xml))
             {
-                StreamReader reader = new StreamReader(response.GetResponseStream());
-                XmlDocument xmlDoc = new XmlDocument();
-                xmlDoc.LoadXml(reader.ReadToEnd());
-                // XmlDocument.Name is always "#document", so this compares against the document
-                // node rather than the root element.
-                if (xmlDoc.Name == "Transaction")
+                if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    return xmlDoc["id"].ToString();
+                    StreamReader reader = new StreamReader(response.GetResponseStream());
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.LoadXml(reader.ReadToEnd());
+                    // The answer's root element is <Transaction>, whose <id> holds the transaction id.
+                    if (xmlDoc.DocumentElement.Name == "Transaction")
+                    {
+                        return xmlDoc.DocumentElement["id"].InnerText;
+                    }
+                    else
+                    {
+                        return null;
+                    }
                 }
                 else
                 {
                     return null;
                 }
-            }
-            else
-            {
-                return null;
             }
         }
 

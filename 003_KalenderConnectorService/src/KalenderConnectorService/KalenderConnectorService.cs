@@ -140,7 +140,7 @@ namespace KalenderConnectorService
 
             Dictionary<string, List<Display>> displayMap = new Dictionary<string, List<Display>>();
 
-            Log.Debug($"Es gibt Lizenzen für {Program._manager.GetFeatureCount(Features.Displays)} Displays und Konfigurationen für {Konfiguration.Displays.Count} Displays. Es werden also {Math.Min(Konfiguration.Displays.Count, Program._manager.GetFeatureCount(Features.Displays))} Displays beachtet.");
+            Log.Debug($"Es gibt Lizenzen für {Program._manager.GetFeatureCount(Features.Display)} Displays und Konfigurationen für {Konfiguration.Displays.Count} Displays. Es werden also {Math.Min(Konfiguration.Displays.Count, Program._manager.GetFeatureCount(Features.Display))} Displays beachtet.");
 
             // Only the first 100 configured displays are processed. They are grouped by Tobit path
             // so that each calendar is read once per run, however many displays show it. Displays

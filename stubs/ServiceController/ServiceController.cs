@@ -1,0 +1,105 @@
+// Stand-in für System.ServiceProcess.ServiceController und den Windows Dienststeuerungs-Manager,
+// deren Mono-Fassung NotImplementedException wirft. Ein Dienst ist installiert, wenn
+// <ServiceName>.exe im Programmordner liegt; er läuft unter mono-service, solange dessen
+// Sperrdatei <ServiceName>.exe.lock im Temp-Ordner einen lebenden Prozess nennt.
+namespace System.ServiceProcess
+{
+    using System.Diagnostics;
+    using System.IO;
+    using System.Linq;
+
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7,
+    }
+
+    public class ServiceController
+    {
+        private static string ProgrammOrdner => AppDomain.CurrentDomain.BaseDirectory;
+
+        private ServiceControllerStatus? status;
+
+        public string ServiceName { get; set; }
+
+        public ServiceController()
+        {
+        }
+
+        public ServiceController(string serviceName)
+        {
+            ServiceName = serviceName;
+        }
+
+        private string Sperrdatei => Path.Combine(Path.GetTempPath(), ServiceName + ".exe.lock");
+
+        public ServiceControllerStatus Status => (status ?? (status = Prozess() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped)).Value;
+
+        public static ServiceController[] GetServices()
+        {
+            return Directory.GetFiles(ProgrammOrdner, "*.exe").Select(datei => new ServiceController(Path.GetFileNameWithoutExtension(datei))).ToArray();
+        }
+
+        public void Refresh()
+        {
+            status = null;
+        }
+
+        /// <summary>
+        /// Startet den Dienst mit mono-service im Programmordner.
+        /// </summary>
+        public void Start()
+        {
+            if (Prozess() != null)
+                throw new InvalidOperationException($"Der Dienst {ServiceName} läuft bereits.");
+            var startInfo = new ProcessStartInfo("mono-service", $"-d:\"{ProgrammOrdner}\" \"{Path.Combine(ProgrammOrdner, ServiceName + ".exe")}\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = ProgrammOrdner,
+            };
+            using (Process starter = Process.Start(startInfo))
+            {
+                // mono-service geht selbst in den Hintergrund; danach steht die Sperrdatei.
+                starter.WaitForExit();
+            }
+            Refresh();
+        }
+
+        /// <summary>
+        /// Sendet dem Dienstprozess SIGTERM, worauf mono-service OnStop aufruft, und wartet auf sein Ende.
+        /// </summary>
+        public void Stop()
+        {
+            int prozess = Prozess() ?? throw new InvalidOperationException($"Der Dienst {ServiceName} läuft nicht.");
+            using (Process kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + prozess) { UseShellExecute = false }))
+            {
+                kill.WaitForExit();
+            }
+            for (int i = 0; i < 100 && Prozess() != null; i++)
+                System.Threading.Thread.Sleep(100);
+            Refresh();
+        }
+
+        /// <summary>
+        /// Die Prozessnummer aus der Sperrdatei, solange der Prozess lebt. /proc wird gefragt, weil
+        /// Mono einen einmal gefundenen fremden Prozess auch nach seinem Ende weiter liefert.
+        /// </summary>
+        private int? Prozess()
+        {
+            try
+            {
+                int pid = int.Parse(File.ReadAllText(Sperrdatei).Trim());
+                return Directory.Exists("/proc/" + pid) ? pid : (int?)null;
+            }
+            catch (Exception ex) when (ex is IOException || ex is FormatException)
+            {
+                return null;
+            }
+        }
+    }
+}
