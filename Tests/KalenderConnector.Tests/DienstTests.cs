@@ -56,7 +56,10 @@ namespace KalenderConnector.Tests
                     Assert.Contains("<field key='time1' value='Heute kein Termin mehr!'/>", File.ReadAllText(Path.Combine(aufträge, "B1.xml")));
                     Assert.False(File.Exists(Path.Combine(aufträge, "C1.xml")));
 
-                    Process.Start("kill", "-TERM " + File.ReadAllText(sperre).Trim()).WaitForExit();
+                    // mono-service fängt SIGTERM erst nach OnStart.
+                    string pid = File.ReadAllText(sperre).Trim();
+                    Warte(() => (Convert.ToUInt64(File.ReadLines($"/proc/{pid}/status").First(z => z.StartsWith("SigCgt:")).Substring(7).Trim(), 16) & (1UL << 14)) != 0);
+                    Process.Start("kill", "-TERM " + pid).WaitForExit();
                     Warte(() => !File.Exists(sperre));
                     string text = File.ReadAllText(log);
                     Assert.Contains("Das Log Ausgabelevel ist: Information", text);

@@ -180,7 +180,6 @@ namespace KalenderConnector.Tests
         public void W5_W6_Statusleiste_und_Dienstmenü_folgen_dem_Dienst()
         {
             var fenster = Fenster(NeueLizenz(5));
-            File.Delete(Path.Combine(ProgrammOrdner, "logs", "KalenderConnectorServiceLog.txt"));
             var status = Control<ToolStripStatusLabel>(fenster, "lblServerStatus");
             Func<string> menü = () => string.Join(",", new[] { "startToolStripMenuItem", "dienstAnhaltenToolStripMenuItem", "dienstNeustartenToolStripMenuItem" }.Select(n => Control<ToolStripMenuItem>(fenster, n).Enabled));
             Action prüfe = () => Rufe(fenster, "SetServerStatusLabel");
@@ -208,8 +207,6 @@ namespace KalenderConnector.Tests
             {
                 Warte(() => { prüfe(); return status.Text == "Dienst läuft."; });
                 Assert.Equal("False,True,True", menü());
-                string log = Path.Combine(ProgrammOrdner, "logs", "KalenderConnectorServiceLog.txt");
-                Warte(() => File.Exists(log) && File.ReadAllText(log).Contains("Prüfung beendet!"));
                 string sperre = Path.Combine(Path.GetTempPath(), "KalenderConnectorService.exe.lock");
                 string prozess = File.ReadAllText(sperre);
 

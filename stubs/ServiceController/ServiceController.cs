@@ -1,7 +1,8 @@
 // Stand-in für System.ServiceProcess.ServiceController und den Windows Dienststeuerungs-Manager,
 // deren Mono-Fassung NotImplementedException wirft. Ein Dienst ist installiert, wenn
 // <ServiceName>.exe im Programmordner liegt; er läuft unter mono-service, solange dessen
-// Sperrdatei <ServiceName>.exe.lock im Temp-Ordner einen lebenden Prozess nennt.
+// Sperrdatei <ServiceName>.exe.lock im Temp-Ordner einen lebenden Prozess nennt, der nach
+// OnStart SIGTERM fängt (davor: StartPending).
 namespace System.ServiceProcess
 {
     using System.Diagnostics;
@@ -38,7 +39,26 @@ namespace System.ServiceProcess
 
         private string Sperrdatei => Path.Combine(Path.GetTempPath(), ServiceName + ".exe.lock");
 
-        public ServiceControllerStatus Status => (status ?? (status = Prozess() != null ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped)).Value;
+        public ServiceControllerStatus Status => (status ?? (status = Lesen())).Value;
+
+        /// <summary>
+        /// mono-service fängt SIGTERM erst, wenn OnStart zurückgekehrt ist; bis dahin startet der Dienst noch.
+        /// </summary>
+        private ServiceControllerStatus Lesen()
+        {
+            int? prozess = Prozess();
+            if (prozess == null)
+                return ServiceControllerStatus.Stopped;
+            try
+            {
+                string signale = File.ReadLines($"/proc/{prozess}/status").First(zeile => zeile.StartsWith("SigCgt:"));
+                return (Convert.ToUInt64(signale.Substring(7).Trim(), 16) & (1UL << 14)) != 0 ? ServiceControllerStatus.Running : ServiceControllerStatus.StartPending;
+            }
+            catch (IOException)
+            {
+                return ServiceControllerStatus.Stopped;
+            }
+        }
 
         public static ServiceController[] GetServices()
         {
@@ -57,6 +77,8 @@ namespace System.ServiceProcess
         {
             if (Prozess() != null)
                 throw new InvalidOperationException($"Der Dienst {ServiceName} läuft bereits.");
+            // Eine Sperrdatei ohne lebenden Prozess ist übrig geblieben; mono-service startet nicht neben ihr.
+            File.Delete(Sperrdatei);
             var startInfo = new ProcessStartInfo("mono-service", $"-d:\"{ProgrammOrdner}\" \"{Path.Combine(ProgrammOrdner, ServiceName + ".exe")}\"")
             {
                 UseShellExecute = false,
@@ -64,18 +86,20 @@ namespace System.ServiceProcess
             };
             using (Process starter = Process.Start(startInfo))
             {
-                // mono-service geht selbst in den Hintergrund; danach steht die Sperrdatei.
+                // mono-service geht selbst in den Hintergrund und schreibt dort die Sperrdatei.
                 starter.WaitForExit();
             }
             Refresh();
         }
 
         /// <summary>
-        /// Sendet dem Dienstprozess SIGTERM, worauf mono-service OnStop aufruft, und wartet auf sein Ende.
+        /// Sendet dem gestarteten Dienstprozess SIGTERM, worauf mono-service OnStop aufruft, und wartet auf sein Ende.
         /// </summary>
         public void Stop()
         {
             int prozess = Prozess() ?? throw new InvalidOperationException($"Der Dienst {ServiceName} läuft nicht.");
+            for (int i = 0; i < 100 && Lesen() == ServiceControllerStatus.StartPending; i++)
+                System.Threading.Thread.Sleep(100);
             using (Process kill = Process.Start(new ProcessStartInfo("kill", "-TERM " + prozess) { UseShellExecute = false }))
             {
                 kill.WaitForExit();
