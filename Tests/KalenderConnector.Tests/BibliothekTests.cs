@@ -47,7 +47,7 @@ namespace KalenderConnector.Tests
         {
             Verwende(new Konfiguration());
             Termin aktuell = NeuerTermin("1", -1, 5, "Planung", "Max");
-            Termin nächster = NeuerTermin("2", 6, 7, "Abschluss", "Erika");
+            Termin nächster = NeuerTermin("2", 2, 3, "Abschluss", "Erika");
 
             var felder = Display.GetFelder(aktuell, nächster).ToDictionary(f => f.Key, f => f.Value);
 
@@ -66,7 +66,7 @@ namespace KalenderConnector.Tests
 
             Assert.Equal("Heute frei", Display.GetFelder(null, null)[1].Value);
             Assert.Equal("Heute frei", Display.GetFelder(gestern, null)[1].Value);
-            var nurNächster = Display.GetFelder(null, NeuerTermin("2", 6, 7, "Abschluss"));
+            var nurNächster = Display.GetFelder(null, NeuerTermin("2", 2, 3, "Abschluss"));
             Assert.Equal("Gerade frei", nurNächster[1].Value);
             Assert.Equal("", nurNächster[2].Value);
             Assert.Equal("Abschluss", nurNächster[5].Value);

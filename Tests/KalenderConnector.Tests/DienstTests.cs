@@ -22,7 +22,7 @@ namespace KalenderConnector.Tests
         private static (string tobit, string aufträge, Konfiguration konfiguration) Einstellungen(int port)
         {
             string tobit = NeuerOrdner();
-            Archiv(tobit, "raum1.xml", NeuerTermin("1", -1, 5, "Planung & Budget", "Max Mustermann"), NeuerTermin("2", 6, 7, "Abschluss", "Erika Musterfrau"));
+            Archiv(tobit, "raum1.xml", NeuerTermin("1", -1, 5, "Planung & Budget", "Max Mustermann"), NeuerTermin("2", 2, 3, "Abschluss", "Erika Musterfrau"));
             Archiv(tobit, "raum2.xml", NeuerTermin("3", -20, -10, "Vorbei"));
             Konfiguration konfiguration = NeueKonfiguration(tobit, port,
                 new Display { LabelId = "A1", RaumName = "Raum 1", Tobit = "raum1.xml" },

@@ -17,15 +17,12 @@ namespace License.UI
 
     public class LizenzDialog : Form
     {
-        protected readonly Manager manager;
         private readonly string anfrage;
         private readonly Dictionary<string, TextBox> felder = new Dictionary<string, TextBox>();
-        public Label LblAntwort { get; } = new Label { AutoSize = false, ForeColor = Color.DarkRed };
-        public Button BtnOk { get; } = new Button { Text = "OK" };
+        private readonly Label lblAntwort = new Label { AutoSize = false, ForeColor = Color.DarkRed };
 
         protected LizenzDialog(Manager manager, string titel, string anfrage, params string[] feldNamen)
         {
-            this.manager = manager;
             this.anfrage = anfrage;
             Text = titel;
             FormBorderStyle = FormBorderStyle.FixedDialog;
@@ -39,18 +36,13 @@ namespace License.UI
                 Controls.Add(felder[name]);
                 y += 28;
             }
-            LblAntwort.SetBounds(12, y, 336, 36);
+            lblAntwort.SetBounds(12, y, 336, 36);
+            Button btnOk = new Button { Text = "OK", Location = new Point(192, y + 40) };
             Button btnAbbrechen = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Location = new Point(273, y + 40) };
-            BtnOk.Location = new Point(192, y + 40);
-            BtnOk.Click += BtnOk_Click;
-            Controls.AddRange(new Control[] { LblAntwort, BtnOk, btnAbbrechen });
-            AcceptButton = BtnOk;
+            btnOk.Click += BtnOk_Click;
+            Controls.AddRange(new Control[] { lblAntwort, btnOk, btnAbbrechen });
+            AcceptButton = btnOk;
             CancelButton = btnAbbrechen;
-        }
-
-        public TextBox Feld(string name)
-        {
-            return felder[name];
         }
 
         private void BtnOk_Click(object sender, EventArgs e)
@@ -62,7 +54,7 @@ namespace License.UI
             }
             catch (LizenzServerException ex)
             {
-                LblAntwort.Text = ex.Message;
+                lblAntwort.Text = ex.Message;
             }
         }
     }

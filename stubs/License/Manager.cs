@@ -12,7 +12,6 @@ namespace License.Library
         public static RegistryKey RegistryBase { get; set; }
 
         public string Name { get; }
-        public string[] Pfade { get; }
 
         /// <summary>
         /// Null, solange keine Lizenz geladen ist.
@@ -22,7 +21,6 @@ namespace License.Library
         public Manager(string name, string[] pfade)
         {
             Name = name;
-            Pfade = pfade;
         }
 
         public bool IsValid()
