@@ -29,11 +29,6 @@ namespace KalenderConnector.Tests
             return new KalenderConnector();
         }
 
-        private static T Control<T>(KalenderConnector fenster, string name)
-        {
-            return Feld<T>(fenster, name);
-        }
-
         [Fact]
         public void W1_ohne_Lizenz_fordert_der_Start_die_Registrierung_und_Abbrechen_beendet_mit_1()
         {
@@ -84,12 +79,12 @@ namespace KalenderConnector.Tests
 
             var fenster = Fenster(NeueLizenz(5), konfiguration);
 
-            Assert.Equal(new[] { "127.0.0.2", "standard.xsl", "max", "geheim", "/tobit" }, Eingaben.Select(n => Control<TextBox>(fenster, n).Text));
-            Assert.Equal(9000, Control<NumericUpDown>(fenster, "nudPort").Value);
-            Assert.Equal(30, Control<NumericUpDown>(fenster, "nudInterval").Value);
-            Assert.Equal("Gerade frei", Control<TextBox>(fenster, "tbCurrentlyNoDate").Text);
-            Assert.Equal("Heute frei", Control<TextBox>(fenster, "tbTodayNoDate").Text);
-            var grid = Control<DataGridView>(fenster, "dgvZuordnung");
+            Assert.Equal(new[] { "127.0.0.2", "standard.xsl", "max", "geheim", "/tobit" }, Eingaben.Select(n => Feld<TextBox>(fenster, n).Text));
+            Assert.Equal(9000, Feld<NumericUpDown>(fenster, "nudPort").Value);
+            Assert.Equal(30, Feld<NumericUpDown>(fenster, "nudInterval").Value);
+            Assert.Equal("Gerade frei", Feld<TextBox>(fenster, "tbCurrentlyNoDate").Text);
+            Assert.Equal("Heute frei", Feld<TextBox>(fenster, "tbTodayNoDate").Text);
+            var grid = Feld<DataGridView>(fenster, "dgvZuordnung");
             Assert.Equal(new object[] { "A1", "Raum 1", "raum1.xml", "t.xsl" }, grid.Rows[0].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
             Assert.Equal("B1", grid.Rows[1].Cells[0].Value);
             Assert.Equal("", Fenster(NeueLizenz(5), new Konfiguration()).Controls.Find("tbPassword", true).Single().Text);
@@ -99,8 +94,8 @@ namespace KalenderConnector.Tests
         {
             var fenster = Fenster(NeueLizenz(lizenzierteDisplays));
             foreach (var (name, wert) in Eingaben.Zip(new[] { "127.0.0.1", "raum.xsl", "max", "geheim", "/tobit" }, (n, w) => (n, w)))
-                Control<TextBox>(fenster, name).Text = wert;
-            var grid = Control<DataGridView>(fenster, "dgvZuordnung");
+                Feld<TextBox>(fenster, name).Text = wert;
+            var grid = Feld<DataGridView>(fenster, "dgvZuordnung");
             grid.AllowUserToAddRows = false;
             foreach (object[] zeile in zeilen)
                 grid.Rows.Add(zeile);
@@ -120,7 +115,7 @@ namespace KalenderConnector.Tests
         public void W3_Speichern_legt_die_Einstellungen_in_die_Registry()
         {
             var fenster = AusgefülltesFenster(2, new object[] { "A1", "Raum 1", "raum1.xml", null }, new object[] { "B1", "Raum 2", null, "b.xsl" });
-            Control<NumericUpDown>(fenster, "nudInterval").Value = 10;
+            Feld<NumericUpDown>(fenster, "nudInterval").Value = 10;
 
             Assert.Contains("Die Einstellungen wurden erfolgreich gespeichert!", Speichere(fenster));
 
@@ -135,7 +130,7 @@ namespace KalenderConnector.Tests
         public void W3_Speichern_prüft_Lizenz_Felder_und_Zeilen_in_dieser_Reihenfolge()
         {
             var zuViele = AusgefülltesFenster(1, new object[] { "A1", "Raum 1" }, new object[] { "B1", null });
-            Control<TextBox>(zuViele, "tbServer").Text = "";
+            Feld<TextBox>(zuViele, "tbServer").Text = "";
             Assert.Contains("Sie haben versucht 2 Displays zu registrieren, sind aber nur für 1 lizenziert!", Speichere(zuViele));
 
             var meldungen = new[] { "Es muss ein Server und ein Port angegeben werden!", "Bitte geben Sie ein Standard Template ein!",
@@ -144,13 +139,13 @@ namespace KalenderConnector.Tests
             {
                 var fenster = AusgefülltesFenster(5);
                 foreach (string name in Eingaben.Skip(i))
-                    Control<TextBox>(fenster, name).Text = " ";
+                    Feld<TextBox>(fenster, name).Text = " ";
                 Assert.Contains(meldungen[i], Speichere(fenster));
             }
 
             var falscheZeile = AusgefülltesFenster(5, new object[] { "A1", "Raum 1" }, new object[] { "B1", null });
             Assert.Contains("Es gibt falsch hinterlegte Displays!", Speichere(falscheZeile));
-            var grid = Control<DataGridView>(falscheZeile, "dgvZuordnung");
+            var grid = Feld<DataGridView>(falscheZeile, "dgvZuordnung");
             Assert.Equal(Color.Red, grid.Rows[1].DefaultCellStyle.BackColor);
             Assert.NotEqual(Color.Red, grid.Rows[0].DefaultCellStyle.BackColor);
             Assert.Empty(RegistryManager.GetKonfiguration().Displays);
@@ -173,15 +168,15 @@ namespace KalenderConnector.Tests
                 Rufe(fenster, "btnSearchTemplate_Click", null, EventArgs.Empty);
             }
 
-            Assert.Equal("gewählt.xsl", Control<TextBox>(fenster, "tbDefaultTemplate").Text);
+            Assert.Equal("gewählt.xsl", Feld<TextBox>(fenster, "tbDefaultTemplate").Text);
         }
 
         [Fact]
         public void W5_W6_Statusleiste_und_Dienstmenü_folgen_dem_Dienst()
         {
             var fenster = Fenster(NeueLizenz(5));
-            var status = Control<ToolStripStatusLabel>(fenster, "lblServerStatus");
-            Func<string> menü = () => string.Join(",", new[] { "startToolStripMenuItem", "dienstAnhaltenToolStripMenuItem", "dienstNeustartenToolStripMenuItem" }.Select(n => Control<ToolStripMenuItem>(fenster, n).Enabled));
+            var status = Feld<ToolStripStatusLabel>(fenster, "lblServerStatus");
+            Func<string> menü = () => string.Join(",", new[] { "startToolStripMenuItem", "dienstAnhaltenToolStripMenuItem", "dienstNeustartenToolStripMenuItem" }.Select(n => Feld<ToolStripMenuItem>(fenster, n).Enabled));
             Action prüfe = () => Rufe(fenster, "SetServerStatusLabel");
 
             string dienst = Path.Combine(ProgrammOrdner, "KalenderConnectorService.exe");
@@ -259,7 +254,7 @@ namespace KalenderConnector.Tests
             var fenster = Fenster(NeueLizenz(5));
             var senke = new Senke();
             Program.ErrorHandler = new ErrorHandler().Serilog(new LoggerConfiguration().WriteTo.Sink(senke).CreateLogger());
-            Control<Button>(fenster, "btnSave").Enabled = false;
+            Feld<Button>(fenster, "btnSave").Enabled = false;
 
             using (var dialoge = new Dialoge(f => f is Informationen ? DialogResult.OK : DialogResult.Cancel))
             {
@@ -269,12 +264,12 @@ namespace KalenderConnector.Tests
                 Assert.Contains("Lizenztyp: Vollversion", dialoge.Texte[1]);
                 Assert.Contains("Feature 3: 5", dialoge.Texte[1]);
             }
-            Assert.True(Control<Button>(fenster, "btnSave").Enabled);
+            Assert.True(Feld<Button>(fenster, "btnSave").Enabled);
 
-            Control<Button>(fenster, "btnSave").Enabled = false;
+            Feld<Button>(fenster, "btnSave").Enabled = false;
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Rufe(fenster, "lizenzAktualisierenToolStripMenuItem_Click", null, EventArgs.Empty);
-            Warte(() => Control<Button>(fenster, "btnSave").Enabled);
+            Warte(() => Feld<Button>(fenster, "btnSave").Enabled);
             Assert.Equal("Der Lizenzserver hat die Anfrage \"Validieren\" abgelehnt.", senke.Meldungen.Single());
         }
 
@@ -283,24 +278,24 @@ namespace KalenderConnector.Tests
         {
             var begrenzt = Fenster(NeueLizenz(3), NeueKonfiguration("/tobit", 8001, new Display { LabelId = "A1", RaumName = "R" }, new Display { LabelId = "A2", RaumName = "R" }));
             Rufe(begrenzt, "PrüfeLizenzFeatures");
-            var grid = Control<DataGridView>(begrenzt, "dgvZuordnung");
+            var grid = Feld<DataGridView>(begrenzt, "dgvZuordnung");
             Assert.True(grid.AllowUserToAddRows);
-            Assert.Equal("3/3", Control<Label>(begrenzt, "lblDisplayCount").Text);
+            Assert.Equal("3/3", Feld<Label>(begrenzt, "lblDisplayCount").Text);
             grid.Rows.RemoveAt(0);
             grid.Rows.Add("A3", "R");
             grid.Rows.Add("A4", "R");
             Rufe(begrenzt, "UpdateDisplayCount");
             Assert.False(grid.AllowUserToAddRows);
-            Assert.True(Control<Button>(begrenzt, "btnSave").Enabled);
+            Assert.True(Feld<Button>(begrenzt, "btnSave").Enabled);
 
             var unbegrenzt = Fenster(NeueLizenz(int.MaxValue));
             Rufe(unbegrenzt, "PrüfeLizenzFeatures");
-            Assert.Equal("1/Unbegrenzt", Control<Label>(unbegrenzt, "lblDisplayCount").Text);
+            Assert.Equal("1/Unbegrenzt", Feld<Label>(unbegrenzt, "lblDisplayCount").Text);
 
             var demo = Fenster(NeueLizenz(0, License.LicenseType.Demo));
             Rufe(demo, "PrüfeLizenzFeatures");
-            Assert.True(Control<DataGridView>(demo, "dgvZuordnung").AllowUserToAddRows);
-            Assert.False(Control<Label>(demo, "lblDisplayCount").Visible);
+            Assert.True(Feld<DataGridView>(demo, "dgvZuordnung").AllowUserToAddRows);
+            Assert.False(Feld<Label>(demo, "lblDisplayCount").Visible);
 
             var ohne = Fenster(null);
             using (var dialoge = new Dialoge(f => DialogResult.OK))
@@ -309,9 +304,9 @@ namespace KalenderConnector.Tests
                 Assert.Single(dialoge.Texte);
             }
             Assert.All(ohne.Controls.Cast<Control>().Where(c => c.Text != "toolstrip"), c => Assert.False(c.Enabled));
-            Assert.True(Control<ToolStrip>(ohne, "mainMenu").Enabled);
-            Assert.False(Control<ToolStripDropDownButton>(ohne, "tsDropDownService").Enabled);
-            Assert.False(Control<DataGridView>(ohne, "dgvZuordnung").AllowUserToAddRows);
+            Assert.True(Feld<ToolStrip>(ohne, "mainMenu").Enabled);
+            Assert.False(Feld<ToolStripDropDownButton>(ohne, "tsDropDownService").Enabled);
+            Assert.False(Feld<DataGridView>(ohne, "dgvZuordnung").AllowUserToAddRows);
         }
     }
 }
