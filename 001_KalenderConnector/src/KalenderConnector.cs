@@ -590,7 +590,9 @@ namespace KalenderConnector
         /// </summary>
         private void UpdateDisplayCount()
         {
-            var canAdd = dgvZuordnung.RowCount < Program._manager.GetFeatureCount(Features.Display);
+            // Rows in use, without the placeholder for a new row, counted before the switch below.
+            int rows = dgvZuordnung.AllowUserToAddRows ? dgvZuordnung.RowCount - 1 : dgvZuordnung.RowCount;
+            var canAdd = rows < Program._manager.GetFeatureCount(Features.Display);
             // Adding rows stays allowed while the grid holds fewer rows than the licence permits,
             // and always in demo mode. Example: 2 rows with 3 licensed allows one more; 3 of 3
             // blocks new rows.
@@ -599,7 +601,7 @@ namespace KalenderConnector
             lblDisplayCount.Visible = !Program._manager.IstDemo();
             // The text shows rows in use over the licensed count, for example "2/5". A count of
             // int.MaxValue or more is shown as "Unbegrenzt". In demo mode the label is hidden.
-            lblDisplayCount.Text = $"{dgvZuordnung.Rows.Count}/{(Program._manager.GetFeatureCount(Features.Display) >= int.MaxValue ? "Unbegrenzt" : Program._manager.GetFeatureCount(Features.Display).ToString())}";
+            lblDisplayCount.Text = $"{rows}/{(Program._manager.GetFeatureCount(Features.Display) >= int.MaxValue ? "Unbegrenzt" : Program._manager.GetFeatureCount(Features.Display).ToString())}";
         }
 
         /// <summary>

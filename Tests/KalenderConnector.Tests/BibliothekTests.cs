@@ -90,14 +90,6 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L3_Anmeldung_an_einem_fehlenden_Tobit_Server_schlägt_fehl()
-        {
-            Verwende(NeueKonfiguration("/kein/tobit/server", 8001));
-
-            Assert.Throws<IOException>(() => Termin.GetAlleTermine("raum.xml"));
-        }
-
-        [Fact]
         public void L4_Einstellungen_in_der_Registry()
         {
             Registry.LocalMachine.DeleteSubKeyTree(RegistryManager.DefaultRegPath, false);

@@ -276,21 +276,21 @@ namespace KalenderConnector.Tests
         [Fact]
         public void W10_die_Lizenz_bestimmt_Bedienbarkeit_Zeilengrenze_und_Zähler()
         {
-            var begrenzt = Fenster(NeueLizenz(3), NeueKonfiguration("/tobit", 8001, new Display { LabelId = "A1", RaumName = "R" }, new Display { LabelId = "A2", RaumName = "R" }));
+            Konfiguration zweiZeilen = NeueKonfiguration("/tobit", 8001, new Display { LabelId = "A1", RaumName = "R" }, new Display { LabelId = "A2", RaumName = "R" });
+            var begrenzt = Fenster(NeueLizenz(3), zweiZeilen);
             Rufe(begrenzt, "PrüfeLizenzFeatures");
             var grid = Feld<DataGridView>(begrenzt, "dgvZuordnung");
             Assert.True(grid.AllowUserToAddRows);
-            Assert.Equal("3/3", Feld<Label>(begrenzt, "lblDisplayCount").Text);
-            grid.Rows.RemoveAt(0);
+            Assert.Equal("2/3", Feld<Label>(begrenzt, "lblDisplayCount").Text);
             grid.Rows.Add("A3", "R");
-            grid.Rows.Add("A4", "R");
             Rufe(begrenzt, "UpdateDisplayCount");
             Assert.False(grid.AllowUserToAddRows);
+            Assert.Equal("3/3", Feld<Label>(begrenzt, "lblDisplayCount").Text);
             Assert.True(Feld<Button>(begrenzt, "btnSave").Enabled);
 
-            var unbegrenzt = Fenster(NeueLizenz(int.MaxValue));
+            var unbegrenzt = Fenster(NeueLizenz(int.MaxValue), zweiZeilen);
             Rufe(unbegrenzt, "PrüfeLizenzFeatures");
-            Assert.Equal("1/Unbegrenzt", Feld<Label>(unbegrenzt, "lblDisplayCount").Text);
+            Assert.Equal("2/Unbegrenzt", Feld<Label>(unbegrenzt, "lblDisplayCount").Text);
 
             var demo = Fenster(NeueLizenz(0, License.LicenseType.Demo));
             Rufe(demo, "PrüfeLizenzFeatures");
