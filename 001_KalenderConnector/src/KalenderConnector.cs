@@ -165,9 +165,9 @@ namespace KalenderConnector
             }
             else
             {
-                // The designer allows ports up to 100000. Only a non-positive port is rejected
+                // The designer allows ports up to 100000, so a port outside 1 to 65535 is rejected
                 // here.
-                if (string.IsNullOrWhiteSpace(tbServer.Text) || nudPort.Value <= 0)
+                if (string.IsNullOrWhiteSpace(tbServer.Text) || nudPort.Value <= 0 || nudPort.Value > 65535)
                 {
                     MessageBox.Show("Es muss ein Server und ein Port angegeben werden!", "Fehler in den Einstellungen", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
@@ -237,15 +237,19 @@ namespace KalenderConnector
                             Environment.NewLine + "Die Einstellungen werden erst übernommen nachdem der Dienst neu gestartet wurde." +
                             Environment.NewLine + "Möchten Sie den Dienst jetzt neu starten?", "Einstellungen gespeichert", MessageBoxButtons.YesNo, MessageBoxIcon.Asterisk);
 
-                        if (result == DialogResult.Yes)
+                        // A service that is not installed has no status to ask for and is not
+                        // restarted.
+                        if (result == DialogResult.Yes && DienstInstalled)
                         {
                             // Stop is only requested from Running or Paused, because
                             // ServiceController.Stop throws on a service that cannot be stopped.
-                            // Neither call waits for the status to change, so Start follows after
-                            // a fixed 100 ms pause.
+                            // Stop does not wait for the status to change, so Start follows once
+                            // the service has stopped.
                             if (serviceController1.Status == ServiceControllerStatus.Running || serviceController1.Status == ServiceControllerStatus.Paused)
+                            {
                                 serviceController1.Stop();
-                            Thread.Sleep(100);
+                                serviceController1.WaitForStatus(ServiceControllerStatus.Stopped);
+                            }
                             serviceController1.Start();
                         }
                     }
@@ -542,11 +546,13 @@ namespace KalenderConnector
 
         private void dienstNeustartenToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            // Same restart sequence as after saving: a conditional Stop, a 100 ms pause, then
-            // Start without waiting for a status change.
+            // Same restart sequence as after saving: a conditional Stop, waiting until the
+            // service has stopped, then Start.
             if (serviceController1.Status == ServiceControllerStatus.Running || serviceController1.Status == ServiceControllerStatus.Paused)
+            {
                 serviceController1.Stop();
-            Thread.Sleep(100);
+                serviceController1.WaitForStatus(ServiceControllerStatus.Stopped);
+            }
             this.serviceController1.Start();
         }
 

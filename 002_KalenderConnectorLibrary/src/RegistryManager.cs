@@ -15,7 +15,7 @@ namespace KalenderConnectorLibrary
         {
             if(!RegistryManager.KeyExists(DefaultRegPath))
             {
-                Registry.LocalMachine.CreateSubKey(DefaultRegPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                Registry.LocalMachine.CreateSubKey(DefaultRegPath, RegistryKeyPermissionCheck.ReadWriteSubTree).Dispose();
 
             }
 
@@ -51,18 +51,18 @@ namespace KalenderConnectorLibrary
             WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
         }
         /// <summary>
-        /// Checks for a named value under the key; the opened key handle is not disposed here.
+        /// Checks for a named value under the key; the opened key handle is disposed again.
         /// </summary>
         private static bool SubKeyExists(string key, string subkey)
         {
-            RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key);
-            return (regSubKey != null && regSubKey.GetValue(subkey) != null);
+            using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key))
+                return (regSubKey != null && regSubKey.GetValue(subkey) != null);
         }
 
         private static bool KeyExists(string key)
         {
-            RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key);
-            return (regSubKey != null );
+            using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key))
+                return (regSubKey != null );
         }
         private static void WriteSubkeyValue(string key, string subkey, object value)
         {
@@ -77,8 +77,8 @@ namespace KalenderConnectorLibrary
         {
             // Opens with CreateSubKey for write access, so reading also creates the key if
             // missing.
-            RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree);
-            return regSubKey.GetValue(subkey);
+            using (RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree))
+                return regSubKey.GetValue(subkey);
         }
     }
 }

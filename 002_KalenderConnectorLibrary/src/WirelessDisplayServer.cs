@@ -24,15 +24,15 @@ namespace KalenderConnectorLibrary
         /// </summary>
         public string Post(string labelId, string xml)
         {
-            // The response is disposed so that its connection is handed back; otherwise the
-            // connection limit per server stalls every post after the second.
+            // The response and its reader are disposed so that the connection is handed back;
+            // otherwise the connection limit per server stalls every post after the second.
             using (HttpWebResponse response = Request("POST", @"/service/task", null, xml))
             {
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
-                    StreamReader reader = new StreamReader(response.GetResponseStream());
                     XmlDocument xmlDoc = new XmlDocument();
-                    xmlDoc.LoadXml(reader.ReadToEnd());
+                    using (StreamReader reader = new StreamReader(response.GetResponseStream()))
+                        xmlDoc.LoadXml(reader.ReadToEnd());
                     // The answer's root element is <Transaction>, whose <id> holds the transaction id.
                     if (xmlDoc.DocumentElement.Name == "Transaction")
                     {

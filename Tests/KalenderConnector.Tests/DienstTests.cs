@@ -105,6 +105,17 @@ namespace KalenderConnector.Tests
                     dienst.LastExecutionDate = DateTime.Now.Date.AddDays(-1);
                     Rufe(dienst, "RunUpdate");
                     Assert.Equal(3, Directory.GetFiles(aufträge).Length);
+
+                    // Ist der ePaper Server nicht zu erreichen, sendet der nächste Lauf die Schilder des Kalenders wieder.
+                    WirelessDisplayServer erreichbar = dienst.WDS;
+                    dienst.WDS = new WirelessDisplayServer("127.0.0.1", FreierPort());
+                    Archiv(tobit, "raum2.xml", NeuerTermin("5", 30, 40, "Verlegt"));
+                    Rufe(dienst, "RunUpdate");
+                    dienst.WDS = erreichbar;
+                    foreach (string datei in Directory.GetFiles(aufträge))
+                        File.Delete(datei);
+                    Rufe(dienst, "RunUpdate");
+                    Assert.Equal(new[] { "B1.xml" }, Directory.GetFiles(aufträge).Select(Path.GetFileName));
                 }
                 finally
                 {

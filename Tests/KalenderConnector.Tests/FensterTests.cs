@@ -102,9 +102,9 @@ namespace KalenderConnector.Tests
             return fenster;
         }
 
-        private static string Speichere(KalenderConnector fenster)
+        private static string Speichere(KalenderConnector fenster, DialogResult antwort = DialogResult.No)
         {
-            using (var dialoge = new Dialoge(f => DialogResult.No))
+            using (var dialoge = new Dialoge(f => antwort))
             {
                 Rufe(fenster, "btnSave_Click", null, EventArgs.Empty);
                 return dialoge.Texte.Single();
@@ -124,6 +124,23 @@ namespace KalenderConnector.Tests
             Assert.Equal("raum.xsl", gespeichert.DefaultTemplateFile);
             Assert.Equal("geheim", Konfiguration.Decrypt(gespeichert.Password));
             Assert.Equal(new[] { "A1:raum1.xml:", "B1::b.xsl" }, gespeichert.Displays.Select(d => $"{d.LabelId}:{d.Tobit}:{d.Template}"));
+
+            // Ohne installierten Dienst wird auf "Ja" nichts neu gestartet.
+            OhneDienst(() => Assert.Contains("Möchten Sie den Dienst jetzt neu starten?", Speichere(fenster, DialogResult.Yes)));
+        }
+
+        private static void OhneDienst(Action aktion)
+        {
+            string dienst = Path.Combine(ProgrammOrdner, "KalenderConnectorService.exe");
+            File.Move(dienst, dienst + ".weg");
+            try
+            {
+                aktion();
+            }
+            finally
+            {
+                File.Move(dienst + ".weg", dienst);
+            }
         }
 
         [Fact]
@@ -179,18 +196,12 @@ namespace KalenderConnector.Tests
             Func<string> menü = () => string.Join(",", new[] { "startToolStripMenuItem", "dienstAnhaltenToolStripMenuItem", "dienstNeustartenToolStripMenuItem" }.Select(n => Feld<ToolStripMenuItem>(fenster, n).Enabled));
             Action prüfe = () => Rufe(fenster, "SetServerStatusLabel");
 
-            string dienst = Path.Combine(ProgrammOrdner, "KalenderConnectorService.exe");
-            File.Move(dienst, dienst + ".weg");
-            try
+            OhneDienst(() =>
             {
                 prüfe();
                 Assert.Equal("Dienst nicht installiert.", status.Text);
                 Assert.Equal("False,False,False", menü());
-            }
-            finally
-            {
-                File.Move(dienst + ".weg", dienst);
-            }
+            });
 
             prüfe();
             Assert.Equal("Dienst gestoppt.", status.Text);

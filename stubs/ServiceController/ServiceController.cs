@@ -1,8 +1,8 @@
 // Stand-in für System.ServiceProcess.ServiceController und den Windows Dienststeuerungs-Manager,
 // deren Mono-Fassung NotImplementedException wirft. Ein Dienst ist installiert, wenn
-// <ServiceName>.exe im Programmordner liegt; er läuft unter mono-service, solange dessen
-// Sperrdatei <ServiceName>.exe.lock im Temp-Ordner einen lebenden Prozess nennt, der nach
-// OnStart SIGTERM fängt (davor: StartPending).
+// <ServiceName>.exe im Programmordner liegt; sonst wirft Status wie beim echten Dienst. Er läuft
+// unter mono-service, solange dessen Sperrdatei <ServiceName>.exe.lock im Temp-Ordner einen
+// lebenden Prozess nennt, der nach OnStart SIGTERM fängt (davor: StartPending).
 namespace System.ServiceProcess
 {
     using System.Diagnostics;
@@ -46,6 +46,8 @@ namespace System.ServiceProcess
         /// </summary>
         private ServiceControllerStatus Lesen()
         {
+            if (!File.Exists(Path.Combine(ProgrammOrdner, ServiceName + ".exe")))
+                throw new InvalidOperationException($"Der Dienst {ServiceName} ist nicht installiert.");
             int? prozess = Prozess();
             if (prozess == null)
                 return ServiceControllerStatus.Stopped;
@@ -68,6 +70,15 @@ namespace System.ServiceProcess
         public void Refresh()
         {
             status = null;
+        }
+
+        /// <summary>
+        /// Fragt den Status alle 250 ms neu ab, bis er der gewünschte ist.
+        /// </summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        {
+            for (Refresh(); Status != desiredStatus; Refresh())
+                System.Threading.Thread.Sleep(250);
         }
 
         /// <summary>

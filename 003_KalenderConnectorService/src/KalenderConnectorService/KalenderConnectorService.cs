@@ -255,8 +255,9 @@ namespace KalenderConnectorService
                 foreach (var display in kvp.Value)
                 {
                     Log.Information("Aktualisieren Display " + display.LabelId + "...");
-                    // A failure on one display is only logged, and the loop moves on to the
-                    // remaining displays and calendars.
+                    // A failure on one display is logged, and the loop moves on to the remaining
+                    // displays and calendars. The calendar's appointments are forgotten, so the
+                    // next run sends to its displays again.
                     try
                     {
                         Log.Debug("Sende XML an " + display.LabelId + ": \r\n" + display.GetXml(Display.GetFelder(aktuell, nächster)));
@@ -265,6 +266,7 @@ namespace KalenderConnectorService
                     catch (Exception ex)
                     {
                         Log.Error("Fehler beim updaten des Label " + display.LabelId + ". Fehler: {ex}", ex);
+                        LetzteTermine.Remove(kvp.Key);
                     }
                 }
             }
@@ -273,7 +275,9 @@ namespace KalenderConnectorService
 
         private void Timer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            RunUpdate();
+            // One run at a time: a run that outlasts the interval holds back the next one.
+            lock (LetzteTermine)
+                RunUpdate();
         }
 
         /// <summary>
