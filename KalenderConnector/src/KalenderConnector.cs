@@ -556,7 +556,7 @@ namespace KalenderConnector
             this.serviceController1.Start();
         }
 
-        private void toolStripButton1_Click(object sender, EventArgs e)
+        private void tsbAbout_Click(object sender, EventArgs e)
         {
             About about = new About();
             about.ShowDialog();
@@ -780,7 +780,7 @@ namespace KalenderConnector
             this.tsbAbout.Name = "tsbAbout";
             this.tsbAbout.Size = new System.Drawing.Size(36, 22);
             this.tsbAbout.Text = "Über";
-            this.tsbAbout.Click += new System.EventHandler(this.toolStripButton1_Click);
+            this.tsbAbout.Click += new System.EventHandler(this.tsbAbout_Click);
             // 
             // tsbHelp
             // 

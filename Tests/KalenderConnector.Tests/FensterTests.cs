@@ -233,7 +233,7 @@ namespace KalenderConnector.Tests
             var fenster = Fenster(NeueLizenz(5));
             using (var dialoge = new Dialoge(f => DialogResult.OK))
             {
-                Rufe(fenster, "toolStripButton1_Click", null, EventArgs.Empty);
+                Rufe(fenster, "tsbAbout_Click", null, EventArgs.Empty);
                 Assert.Contains("KalenderConnector\r\nVersion 1.0.0.0".Replace("\r\n", Environment.NewLine), dialoge.Texte.Single());
             }
         }
