@@ -41,8 +41,7 @@ namespace KalenderConnectorLibrary
         {
             // Queries the calendar archive at the Tobit path, so this logs on to the groupware
             // server and reads the whole archive each call.
-            string xml = GetXml(GetFelder(Tobit));
-            return xml;
+            return GetXml(GetFelder(Tobit));
         }
         public static string EscapeXmlContent(string content)
         {
@@ -226,8 +225,7 @@ namespace KalenderConnectorLibrary
                     termine.Add(CalendarItemToTermin(appointment));
                 }
             }
-            List<Termin> sortedList = termine.OrderBy(x => x.Start).ToList();
-            return sortedList;
+            return termine.OrderBy(x => x.Start).ToList();
         }
 
         public static Termin CalendarItemToTermin(CalendarItem item)

@@ -15,9 +15,8 @@ namespace KalenderConnectorLibrary
         {
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof(Konfiguration));
             var sw = new StringWriter();
-            serializer.Serialize((TextWriter)sw, konfiguration);
-            string xml = sw.ToString();
-            return xml;
+            serializer.Serialize(sw, konfiguration);
+            return sw.ToString();
         }
 
         /// <summary>

@@ -40,8 +40,7 @@ namespace KalenderConnectorLibrary
             else
             {
                 string xml = RegistryManager.GetSubkeyValue(DefaultRegPath, "Settings").ToString();
-                Konfiguration konfiguration = Konfiguration.Deserialize(xml);
-                return konfiguration;
+                return Konfiguration.Deserialize(xml);
             }
         }
 

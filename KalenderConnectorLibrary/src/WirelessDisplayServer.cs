@@ -89,8 +89,7 @@ namespace KalenderConnectorLibrary
             }
             // GetResponse throws WebException for error status codes, so callers seldom see a
             // non-OK response; the caller must dispose it.
-            HttpWebResponse response = (HttpWebResponse)httpRequest.GetResponse();
-            return response;
+            return (HttpWebResponse)httpRequest.GetResponse();
         }
     }
 }

@@ -62,7 +62,7 @@ namespace KalenderConnectorService
         {
             InitializeComponent();
 
-            string basePath = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location));
+            string basePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
 
             string logPath = Path.Combine(basePath, "logs");
 
