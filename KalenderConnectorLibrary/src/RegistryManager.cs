@@ -19,10 +19,10 @@ namespace KalenderConnectorLibrary
 
             }
 
-            if (!RegistryManager.SubKeyExists(DefaultRegPath, "Settings"))
+            if (!RegistryManager.ValueExists(DefaultRegPath, "Settings"))
             {
                 Konfiguration konfiguration = new Konfiguration();
-                RegistryManager.WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+                RegistryManager.WriteValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
 
             }
         }
@@ -31,15 +31,15 @@ namespace KalenderConnectorLibrary
         {
             // "Settings" is a value under the key, not a subkey; if it is missing the defaults are
             // written and returned.
-            if (!RegistryManager.SubKeyExists(DefaultRegPath, "Settings"))
+            if (!RegistryManager.ValueExists(DefaultRegPath, "Settings"))
             {
                 Konfiguration konfiguration = new Konfiguration();
-                RegistryManager.WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+                RegistryManager.WriteValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
                 return konfiguration;
             }
             else
             {
-                string xml = RegistryManager.GetSubkeyValue(DefaultRegPath, "Settings").ToString();
+                string xml = RegistryManager.GetValue(DefaultRegPath, "Settings").ToString();
                 return Konfiguration.Deserialize(xml);
             }
         }
@@ -47,15 +47,15 @@ namespace KalenderConnectorLibrary
         public static void SaveKonfiguration(Konfiguration konfiguration)
         {
 
-            WriteSubkeyValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
+            WriteValue(DefaultRegPath, "Settings", Konfiguration.Serialize(konfiguration));
         }
         /// <summary>
         /// Checks for a named value under the key; the opened key handle is disposed again.
         /// </summary>
-        private static bool SubKeyExists(string key, string subkey)
+        private static bool ValueExists(string key, string name)
         {
             using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key))
-                return (regSubKey != null && regSubKey.GetValue(subkey) != null);
+                return (regSubKey != null && regSubKey.GetValue(name) != null);
         }
 
         private static bool KeyExists(string key)
@@ -63,21 +63,21 @@ namespace KalenderConnectorLibrary
             using (RegistryKey regSubKey = Registry.LocalMachine.OpenSubKey(key))
                 return (regSubKey != null );
         }
-        private static void WriteSubkeyValue(string key, string subkey, object value)
+        private static void WriteValue(string key, string name, object value)
         {
             // Closing the key writes the value out at once, so a service started right after
             // saving reads the new settings.
             using (RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree))
             {
-                regSubKey.SetValue(subkey, value);
+                regSubKey.SetValue(name, value);
             }
         }
-        private static object GetSubkeyValue(string key, string subkey)
+        private static object GetValue(string key, string name)
         {
             // Opens with CreateSubKey for write access, so reading also creates the key if
             // missing.
             using (RegistryKey regSubKey = Registry.LocalMachine.CreateSubKey(key, RegistryKeyPermissionCheck.ReadWriteSubTree))
-                return regSubKey.GetValue(subkey);
+                return regSubKey.GetValue(name);
         }
     }
 }
