@@ -8,6 +8,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows.Forms;
@@ -167,7 +168,7 @@ namespace KalenderConnector
             {
                 // The designer allows ports up to 100000, so a port outside 1 to 65535 is rejected
                 // here.
-                if (string.IsNullOrWhiteSpace(tbServer.Text) || nudPort.Value <= 0 || nudPort.Value > 65535)
+                if (string.IsNullOrWhiteSpace(tbServer.Text) || nudPort.Value <= 0 || nudPort.Value > IPEndPoint.MaxPort)
                 {
                     MessageBox.Show("Es muss ein Server und ein Port angegeben werden!", "Fehler in den Einstellungen", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
