@@ -15,7 +15,7 @@ namespace KalenderConnector.Tests
     public class BibliothekTests
     {
         [Fact]
-        public void L1_GetXml_baut_den_Auftrag_des_Schilds()
+        public void GetXml_baut_den_Auftrag_des_Schilds()
         {
             var display = new Display("A&1", "Raum 'Süd'", "t.xsl", null);
             var xml = new XmlDocument();
@@ -31,7 +31,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L1_GetXml_ohne_Felder_liest_den_Kalender_des_Schilds()
+        public void GetXml_ohne_Felder_liest_den_Kalender_des_Schilds()
         {
             string ordner = NeuerOrdner();
             Archiv(ordner, "raum.xml", NeuerTermin("1", -1, 5, "Planung"));
@@ -43,7 +43,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L2_GetFelder_füllt_aktuellen_und_nächsten_Termin()
+        public void GetFelder_füllt_aktuellen_und_nächsten_Termin()
         {
             Verwende(new Konfiguration());
             Termin aktuell = NeuerTermin("1", -1, 5, "Planung", "Max");
@@ -59,7 +59,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L2_GetFelder_ohne_Termin_zeigt_die_Sprachtexte()
+        public void GetFelder_ohne_Termin_zeigt_die_Sprachtexte()
         {
             Verwende(new Konfiguration { LanguageCurrentlyNoDate = "Gerade frei", LanguageTodayNoDate = "Heute frei" });
             Termin gestern = new Termin(DateTime.Now.AddDays(-1), DateTime.Now.AddDays(-1).AddHours(1), "Alt", "Max", new List<string>());
@@ -73,7 +73,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L3_Termine_des_Archivs_und_die_Regeln_für_aktuell_und_nächster()
+        public void Termine_des_Archivs_und_die_Regeln_für_aktuell_und_nächster()
         {
             string ordner = NeuerOrdner();
             Archiv(ordner, "raum.xml", NeuerTermin("spät", 30, 40), NeuerTermin("jetzt", -5, 5), NeuerTermin("bald", 10, 20), NeuerTermin("vorbei", -20, -10));
@@ -90,7 +90,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L4_Einstellungen_in_der_Registry()
+        public void Einstellungen_in_der_Registry()
         {
             Registry.LocalMachine.DeleteSubKeyTree(RegistryManager.DefaultRegPath, false);
             new RegistryManager();
@@ -106,7 +106,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L5_Passwort_wird_verschlüsselt_gespeichert()
+        public void Passwort_wird_verschlüsselt_gespeichert()
         {
             byte[] verschlüsselt = Konfiguration.Encrypt("geheim");
 
@@ -117,7 +117,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L6_Post_sendet_den_Auftrag_und_liefert_die_Transaktion()
+        public void Post_sendet_den_Auftrag_und_liefert_die_Transaktion()
         {
             string ordner = NeuerOrdner();
             int port = FreierPort();
@@ -143,7 +143,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void L7_Display_aus_einer_Tabellenzeile()
+        public void Display_aus_einer_Tabellenzeile()
         {
             var grid = new DataGridView();
             foreach (string spalte in new[] { "LabelID", "RoomName", "TobitPath", "Template" })

@@ -34,7 +34,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void S1_S2_S3_der_Dienst_unter_mono_service_aktualisiert_die_Schilder_und_stoppt()
+        public void Der_Dienst_unter_mono_service_aktualisiert_die_Schilder_und_stoppt()
         {
             int port = FreierPort();
             var (tobit, aufträge, konfiguration) = Einstellungen(port);
@@ -74,7 +74,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void S1_ein_unveränderter_Kalender_wird_übersprungen_ein_geänderter_nicht()
+        public void Ein_unveränderter_Kalender_wird_übersprungen_ein_geänderter_nicht()
         {
             int port = FreierPort();
             var (tobit, aufträge, konfiguration) = Einstellungen(port);
@@ -127,7 +127,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void S2_das_Log_Level_kommt_aus_appsettings()
+        public void Das_Log_Level_kommt_aus_appsettings()
         {
             PropertyInfo logLevel = typeof(KalenderConnectorService.KalenderConnectorService).GetProperty("_logLevel", BindingFlags.Static | BindingFlags.NonPublic);
             IConfigurationRoot vorher = KalenderConnectorService.KalenderConnectorService.configuration;

@@ -30,7 +30,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W1_ohne_Lizenz_fordert_der_Start_die_Registrierung_und_Abbrechen_beendet_mit_1()
+        public void Ohne_Lizenz_fordert_der_Start_die_Registrierung_und_Abbrechen_beendet_mit_1()
         {
             RegistryManager.SaveKonfiguration(new Konfiguration());
             Process fenster = Process.Start(new ProcessStartInfo("mono", "KalenderConnector.exe") { UseShellExecute = false, WorkingDirectory = ProgrammOrdner });
@@ -66,7 +66,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W2_das_Fenster_zeigt_die_gespeicherten_Einstellungen()
+        public void Das_Fenster_zeigt_die_gespeicherten_Einstellungen()
         {
             Konfiguration konfiguration = NeueKonfiguration("/tobit", 9000,
                 new Display { LabelId = "A1", RaumName = "Raum 1", Tobit = "raum1.xml", Template = "t.xsl" },
@@ -112,7 +112,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W3_Speichern_legt_die_Einstellungen_in_die_Registry()
+        public void Speichern_legt_die_Einstellungen_in_die_Registry()
         {
             var fenster = AusgefülltesFenster(2, new object[] { "A1", "Raum 1", "raum1.xml", null }, new object[] { "B1", "Raum 2", null, "b.xsl" });
             Feld<NumericUpDown>(fenster, "nudInterval").Value = 10;
@@ -144,7 +144,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W3_Speichern_prüft_Lizenz_Felder_und_Zeilen_in_dieser_Reihenfolge()
+        public void Speichern_prüft_Lizenz_Felder_und_Zeilen_in_dieser_Reihenfolge()
         {
             var zuViele = AusgefülltesFenster(1, new object[] { "A1", "Raum 1" }, new object[] { "B1", null });
             Feld<TextBox>(zuViele, "tbServer").Text = "";
@@ -169,7 +169,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W4_die_Template_Auswahl_behält_nur_den_Dateinamen()
+        public void Die_Template_Auswahl_behält_nur_den_Dateinamen()
         {
             string ordner = NeuerOrdner();
             File.WriteAllText(Path.Combine(ordner, "gewählt.xsl"), "<xsl/>");
@@ -189,7 +189,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W5_W6_Statusleiste_und_Dienstmenü_folgen_dem_Dienst()
+        public void Statusleiste_und_Dienstmenü_folgen_dem_Dienst()
         {
             var fenster = Fenster(NeueLizenz(5));
             var status = Feld<ToolStripStatusLabel>(fenster, "lblServerStatus");
@@ -228,7 +228,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W7_Über_zeigt_Name_und_Version()
+        public void Über_zeigt_Name_und_Version()
         {
             var fenster = Fenster(NeueLizenz(5));
             using (var dialoge = new Dialoge(f => DialogResult.OK))
@@ -239,7 +239,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W8_Hilfe_liegt_im_Programmordner_und_meldet_wenn_sie_nicht_zu_öffnen_ist()
+        public void Hilfe_liegt_im_Programmordner_und_meldet_wenn_sie_nicht_zu_öffnen_ist()
         {
             Assert.True(File.Exists(Path.Combine(ProgrammOrdner, "KalenderConnector.pdf")));
             var fenster = Fenster(NeueLizenz(5));
@@ -260,7 +260,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W9_das_Lizenzmenü_zeigt_die_Dialoge_und_meldet_die_Ablehnung_des_Servers()
+        public void Das_Lizenzmenü_zeigt_die_Dialoge_und_meldet_die_Ablehnung_des_Servers()
         {
             var fenster = Fenster(NeueLizenz(5));
             var senke = new Senke();
@@ -285,7 +285,7 @@ namespace KalenderConnector.Tests
         }
 
         [Fact]
-        public void W10_die_Lizenz_bestimmt_Bedienbarkeit_Zeilengrenze_und_Zähler()
+        public void Die_Lizenz_bestimmt_Bedienbarkeit_Zeilengrenze_und_Zähler()
         {
             Konfiguration zweiZeilen = NeueKonfiguration("/tobit", 8001, new Display { LabelId = "A1", RaumName = "R" }, new Display { LabelId = "A2", RaumName = "R" });
             var begrenzt = Fenster(NeueLizenz(3), zweiZeilen);
